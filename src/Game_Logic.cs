@@ -910,6 +910,14 @@ public class Game_Logic : MonoBehaviour
 		}
 	}
 	
+	/// <summary>
+	/// Shows the first top gem, recorded in cellVictory, on screen.
+	/// </summary>
+	void Firework()
+	{
+		cellVictory.obj.GetComponent<Gem>().ShowGemOnScreen();
+	}
+	
 	void DeleteAllGems()
 	{
 		for(int i=0; i<4; i++)
