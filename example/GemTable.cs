@@ -52,7 +52,6 @@ public static class GemTable
         Child(gem, "P_JemMatch").SetActive(false);
         var g = gem.AddComponent<Gem>();
         g.bonus = 1 << level;
-        g.SimpleRotation = true;
         g.spawnScaleCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.3f, 1));
         g.spawnRotationCurve = new AnimationCurve(new Keyframe(0, 180), new Keyframe(0.3f, 0));
         g.locker = locker;
