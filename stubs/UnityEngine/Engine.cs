@@ -80,6 +80,8 @@ namespace UnityEngine
             Input.touches = new Touch[0];
             PlayerPrefs.DeleteAll();
             Application.pending = false;
+            Application.loadedLevel = 0;
+            Application.loadedLevelName = null;
         }
 
         static List<GameObject> Scene() => objects.Where(go => go.InScene && go.activeInHierarchy).ToList();
