@@ -94,7 +94,7 @@ public class LeapTests : SceneTest
         mng._forceTableLeapVR = true;
         Assert.Equal(LeapMotionVR_MNG.Orientation.TYPE_UP, mng.HandOrientation(HandAt(false, 0, 0, 60, 0, 1)));
         Assert.Equal(LeapMotionVR_MNG.Orientation.TYPE_NONE, mng.HandOrientation(new Hand()));
-        Assert.Equal(Vector3.zero.x, mng.GetHandAngles(new Hand()).x);
+        Assert.Equal(0, mng.GetHandAngles(new Hand()).y);
     }
 
     [Fact]

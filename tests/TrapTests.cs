@@ -88,7 +88,7 @@ public class TrapTests : SceneTest
         Enter(trap, player);
         Enter(trap, player);
         Assert.True(ice._SnowParticle.activeSelf);
-        Assert.Equal("", trap.transform.FindChild("transmutator").GetComponent<Animator>().state ?? "");
+        Assert.True(ice._Transmutator.GetComponent<Animator>().enabled);
         Run(1.6f);
         Assert.True(ice._Swirl.activeSelf);
         Run(2);

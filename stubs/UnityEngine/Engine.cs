@@ -128,6 +128,7 @@ namespace UnityEngine
 
         static void DestroyNow(Object obj)
         {
+            if (obj is null) return;
             obj.destroyed = true;
             if (obj is Component c && c.go != null) c.go.components.Remove(c);
             if (!(obj is GameObject go)) return;
