@@ -17,7 +17,6 @@ public abstract class SceneTest : IDisposable
         Global.player = null;
         Global.enemy = null;
         Global.bGameOver = false;
-        Global.bTableGame = true;
         OVRManager.display.isPresent = false;
         LeapInternal.Connection.IsConnected = true;
         LeapInternal.Connection.frames.Clear();
