@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 
 namespace UnityEngine
@@ -36,14 +37,8 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target) => ((target as GameObject) ?? ((Component)target).gameObject).persistent = true;
 
         // host: the components of type T on the active objects of the scene
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            var found = new List<T>();
-            foreach (var go in Engine.objects.ToArray())
-                if (go.InScene && go.activeInHierarchy)
-                    foreach (var c in go.components) if (c is T t) found.Add(t);
-            return found.ToArray();
-        }
+        public static T[] FindObjectsOfType<T>() where T : Object =>
+            Engine.Scene().SelectMany(go => go.components.OfType<T>()).ToArray();
     }
 
     public class Component : Object

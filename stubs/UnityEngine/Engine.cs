@@ -84,7 +84,7 @@ namespace UnityEngine
             Application.loadedLevelName = null;
         }
 
-        static List<GameObject> Scene() => objects.Where(go => go.InScene && go.activeInHierarchy).ToList();
+        internal static List<GameObject> Scene() => objects.Where(go => go.InScene && go.activeInHierarchy).ToList();
         static bool Runs(MonoBehaviour b) => b.Alive && b.enabled && b.awoken && b.go.InScene && b.go.activeInHierarchy;
 
         // Awake once and OnEnable when a script's object is in the scene and active.
