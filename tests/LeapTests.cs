@@ -47,8 +47,12 @@ public class LeapTests : SceneTest
         Hand still = HandAt(false, 0, 0);
         Vector3 palm = mng.GetHandPalmPosition(still);
         Assert.Equal(new[] { 0f, -1f, 1.5f }, new[] { palm.x, palm.y, palm.z });
-        Assert.Equal(0.4f, mng.GetHandPalmPosition(HandAt(false, 100, 0)).x, 4);
-        Assert.Equal(1.515f, mng.GetHandPalmCenter(still).z, 4);
+        // Leap's +z, towards the user, is Unity's -z: (100, 0, 30) mm lands 0.4 right and 0.12 nearer.
+        Vector3 moved = mng.GetHandPalmPosition(HandAt(false, 100, 30));
+        Assert.Equal(0.4f, moved.x, 4);
+        Assert.Equal(1.38f, moved.z, 4);
+        // The palm centre steps 0.015 back along the hand direction, Leap's -z, which is Unity's +z.
+        Assert.Equal(1.485f, mng.GetHandPalmCenter(still).z, 4);
         Vector3 angles = mng.GetHandAngles(still);
         Assert.Equal(new[] { 0.0, 180, 53.13 }, new[] { System.Math.Round(angles.x, 2), System.Math.Round(angles.y, 2), System.Math.Round(angles.z, 2) });
         Assert.Equal(LeapMotionVR_MNG.Orientation.TYPE_UP, mng.HandOrientation(still));

@@ -20,7 +20,8 @@ namespace Leap
     {
         public float x, y, z;
         public Vector(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3 ToUnity() => new Vector3(x, y, z);
+        // Leap's frame is right-handed (+z towards the user), Unity's left-handed: z flips.
+        public Vector3 ToUnity() => new Vector3(x, y, -z);
         // Millimetres to metres.
         public Vector3 ToUnityScaled() => ToUnity() * 0.001f;
     }
@@ -71,12 +72,12 @@ namespace Leap
             Fingers = new FingerList(fingers);
         }
 
-        // How far the palms moved on average from that frame to this one, in millimetres.
+        // How far the palms moved on average from that frame to this one, in millimetres, in Leap's frame.
         public Vector Translation(Frame sinceFrame)
         {
             if (Hands.Count == 0 || sinceFrame.Hands.Count == 0) return new Vector(0, 0, 0);
             Vector3 move = MeanPalm() - sinceFrame.MeanPalm();
-            return new Vector(move.x, move.y, move.z);
+            return new Vector(move.x, move.y, -move.z);
         }
 
         Vector3 MeanPalm()
