@@ -28,6 +28,10 @@ public static class Program
             Engine.Step(Frame);
             for (int i = 0; logic.bAction && i < 600; i++) Engine.Step(Frame);
             Print(logic);
+            if (!Global.bGameOver) continue;
+            // The desk resets itself once the portal has closed; run on until its two new gems are down.
+            for (int i = 0; (Global.bGameOver || logic.bAction) && i < 600; i++) Engine.Step(Frame);
+            Print(logic);
         }
     }
 
