@@ -77,13 +77,13 @@ namespace Leap
         {
             if (Hands.Count == 0 || sinceFrame.Hands.Count == 0) return new Vector(0, 0, 0);
             Vector3 move = MeanPalm() - sinceFrame.MeanPalm();
-            return new Vector(move.x, move.y, -move.z);
+            return new Vector(move.x, move.y, move.z);
         }
 
         Vector3 MeanPalm()
         {
             Vector3 sum = Vector3.zero;
-            foreach (var hand in Hands) sum = sum + hand.PalmPosition.ToUnity();
+            foreach (var hand in Hands) sum = sum + new Vector3(hand.PalmPosition.x, hand.PalmPosition.y, hand.PalmPosition.z);
             return sum / Hands.Count;
         }
     }
