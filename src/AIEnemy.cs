@@ -138,6 +138,7 @@ public class AIEnemy : MonoBehaviour
         es.EffectDeactivated += _OnEffectDeactivatedHandler;
 		
 		meteorCount++;
+		startFireTime = Time.time;
 		// Three meteors per attack: the second 0.7 s after the first, the third 0.3 s after that.
 		// Only the third resumes flying.
 		switch(meteorCount)
@@ -180,7 +181,7 @@ public class AIEnemy : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// If the boss is frozen when the wait ends, the transition is dropped.
+	/// If the boss is frozen when the wait ends, the transition waits until it thaws.
 	/// </summary>
 	IEnumerator ChangeState(CustomStates state, float waitingTime)
 	{
@@ -188,6 +189,7 @@ public class AIEnemy : MonoBehaviour
 		{
 			yield return new WaitForSeconds(waitingTime);
 		}
+		while (bFreeze) yield return null;
 		if (!bFreeze)
 		{
 			_cState = state;
@@ -304,6 +306,8 @@ public class AIEnemy : MonoBehaviour
 		// Only the first freeze starts the slowdown. Repeated freezes just restart the freezeTime
 		// timer.
 		if (!bFreeze) 	FreezeAnim(); 
+		// The first freeze keeps what is left of the pending cast's delay.
+		if (bFire && !bFreeze)	fireInvokeTimeLength -= Time.time - startFireTime;
 		bFreeze = true;
 		
 		CancelInvoke("UnFreeze");
@@ -354,10 +358,10 @@ public class AIEnemy : MonoBehaviour
 		
 		if (bFire)
 		{
-			// Remaining delay is the planned delay minus the time elapsed before the freeze.
-			// Example: a cast due in 2.1 s, frozen after 0.5 s for 2.5 s, gives 2.1 - (3.0 - 2.5)
-			// = 1.6 s.
-			Invoke(launchFireName, fireInvokeTimeLength - ((Time.time - startFireTime) - freezeTime));
+			// The rest of the delay kept by Freeze. Example: a cast due in 2.1 s, frozen after 0.5 s,
+			// fires 1.6 s after the thaw, however long and often it was frozen.
+			startFireTime = Time.time;
+			Invoke(launchFireName, fireInvokeTimeLength);
 		}	
 	}
 	

@@ -43,6 +43,7 @@ public class AudioController : MonoBehaviour
 		bStartPlay = true;
 		if (volumeUpTime > 0)
 		{
+			tempTime = 0;
 			VolumUp();
 		}
 		

@@ -20,6 +20,8 @@ public class CameraController : MonoBehaviour
 		cam = GetComponent<Camera>();
 		
 		x = transform.eulerAngles.x;
+		// eulerAngles gives 0..360; a pitch above 180 is upward, as a negative angle.
+		if (x > 180) x -= 360;
 	}
 	
 	// Update is called once per frame

@@ -195,7 +195,7 @@ public class Game_Logic : MonoBehaviour
             {
                 Touch touch = Input.touches[0];
                 // A touch arms bClicked. TouchHasMoved disarms it after one move, so a single drag
-                // gives at most one move.
+                // gives at most one move; the touch's end disarms it too.
                 if (touch.phase == TouchPhase.Began)
 				{
 					bClicked = true;
@@ -204,7 +204,7 @@ public class Game_Logic : MonoBehaviour
 				if(touch.phase == TouchPhase.Moved)
 					TouchHasMoved();
 				if(touch.phase == TouchPhase.Canceled || touch.phase == TouchPhase.Ended)
-					bClicked = true;
+					bClicked = false;
 			}
 			//Keys
 			if(Input.GetKeyDown(KeyCode.UpArrow) || Input.GetKeyDown(KeyCode.Joystick1Button3))
@@ -641,7 +641,7 @@ public class Game_Logic : MonoBehaviour
 		{
 			for(int j=0; j<4; j++)
 			{
-				if(highestMergedGem == null || highestMergedGem.bonus < cells[i, j].obj.GetComponent<Gem>().bonus)
+				if(cells[i, j].obj != null && (highestMergedGem == null || highestMergedGem.bonus < cells[i, j].obj.GetComponent<Gem>().bonus))
 				{
 					highestMergedGem = cells[i, j].obj.GetComponent<Gem>();
 				}

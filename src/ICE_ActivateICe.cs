@@ -144,8 +144,7 @@ public class ICE_ActivateICe : MonoBehaviour
 
         yield return new WaitForSeconds(2.0f);
 
-        // The thaw removes 30 × 0.012 = 0.36 per camera, more than the VR build-up of 0.145, so in
-        // VR coverage ends below where it started.
+        // Each thaw step removes what one build-up step added on that camera.
         for (int i = 0; i < 30; i++)
         {
             yield return new WaitForSeconds(0.12f);
@@ -153,10 +152,10 @@ public class ICE_ActivateICe : MonoBehaviour
             if (_isVRmode == true)
             {
                 frost = _VRLeftCamera.GetComponent<Frost>();
-                frost.coverage -= 1.2f / 100.0f;
+                frost.coverage -= 0.005f;
 
                 frost = _VRRightCamera.GetComponent<Frost>();
-                frost.coverage -= 1.2f / 100.0f;
+                frost.coverage -= 0.005f;
             }
             else
             {

@@ -172,12 +172,10 @@ public class LeapMotionVR_MNG : MonoBehaviour
         Vector3 _handAngles = Vector3.zero;
         if (hand.IsValid == true)
         {
-            Vector3 handPosition = GetHandPalmPosition(hand);
-
             Vector2 forwardDirection, visionDirection;
-            Vector3 pointXZ = handPosition + Vector3.forward * 2;
+            Vector3 pointXZ = Vector3.forward * 2;
             forwardDirection = new Vector2(pointXZ.x, pointXZ.z);
-            pointXZ = handPosition + hand.PalmNormal.ToUnity() * 2;
+            pointXZ = hand.PalmNormal.ToUnity() * 2;
             visionDirection = new Vector2(pointXZ.x, pointXZ.z);
 
             Vector3 cross = Vector3.Cross(forwardDirection, visionDirection);
@@ -191,9 +189,9 @@ public class LeapMotionVR_MNG : MonoBehaviour
             }
 
 
-            pointXZ = handPosition + Vector3.up * 2;
+            pointXZ = Vector3.up * 2;
             forwardDirection = new Vector2(pointXZ.x, pointXZ.y);
-            pointXZ = handPosition + hand.PalmNormal.ToUnity() * 2;
+            pointXZ = hand.PalmNormal.ToUnity() * 2;
             visionDirection = new Vector2(pointXZ.x, pointXZ.y);
 
 
@@ -215,14 +213,14 @@ public class LeapMotionVR_MNG : MonoBehaviour
             // same pose.
             if (hand.IsLeft == true)
             {
-                pointXZ = handPosition + Vector3.right * 2;
+                pointXZ = Vector3.right * 2;
             }
             else
             {
-                pointXZ = handPosition + Vector3.left * 2;
+                pointXZ = Vector3.left * 2;
             }
             forwardDirection = new Vector2(pointXZ.x, pointXZ.z);
-            pointXZ = handPosition + hand.PalmNormal.ToUnity() * 2;
+            pointXZ = hand.PalmNormal.ToUnity() * 2;
             visionDirection = new Vector2(pointXZ.x, pointXZ.z);
 
 
@@ -270,6 +268,7 @@ public class LeapMotionVR_MNG : MonoBehaviour
             _handController.isHeadMounted = !_forceTableLeapVR;
 
             Quaternion infoRot = GameObject.Find("OVRPlayerController/ForwardDirection").transform.rotation;
+            _handController.transform.localScale = _handScale;
             if (_forceTableLeapVR == true)
                 _handController.transform.rotation = infoRot;
             else

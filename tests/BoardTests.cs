@@ -77,6 +77,12 @@ public class BoardTests : SceneTest
         Assert.Equal(2, Gems);
         Engine.Step(Frame);
         Assert.False(logic.bAction);
+        // An ended touch disarms: a later drag whose start was missed moves nothing.
+        Input.touches = new[] { new Touch { phase = TouchPhase.Ended } };
+        Engine.Step(Frame);
+        Input.touches = new[] { new Touch { phase = TouchPhase.Moved, position = new Vector2(0, 800) } };
+        Engine.Step(Frame);
+        Assert.Equal(2, At(3, 1));
     }
 
     void Swipe(float dx, float radius = 60)
@@ -217,7 +223,7 @@ public class BoardTests : SceneTest
     public void ShowGameOverShowsTheHighestGemAndKeepsAHigherBestScore()
     {
         Start();
-        SetBoard("2 4 2 4|4 2 4 2|2 32 2 4|4 2 4 2");
+        SetBoard("2 4 2 4|4 2 4 2|2 32 2 4|4 2 4 .");
         PlayerPrefs.SetInt("BestScore", 100);
         logic.ShowGameOver();
         Run(3);

@@ -115,6 +115,9 @@ public class BossTests : SceneTest
         boss.TakeDamage(AIEnemy.DamageType.E_FREEZE, 1);
         var anim = Anim(boss);
         Assert.Equal(0.2f, anim[anim.clip.name].speed);
+        // A second freeze restarts the freeze time; the frozen time does not count towards the cast.
+        Run(1);
+        boss.TakeDamage(AIEnemy.DamageType.E_FREEZE, 1);
         Run(2.4f);
         Assert.Equal(0, Projectiles);
         Run(0.15f);
@@ -124,6 +127,10 @@ public class BossTests : SceneTest
         Assert.Equal(0, Projectiles);
         Run(0.3f);
         Assert.Equal(1, Projectiles);
+        // Frozen while waiting to fly on, the boss flies once it thaws.
+        boss.TakeDamage(AIEnemy.DamageType.E_FREEZE, 1);
+        Run(3);
+        Assert.Equal("fly", anim.clip.name);
     }
 
     [Fact]

@@ -54,7 +54,7 @@ public class LeapTests : SceneTest
         // The palm centre steps 0.015 back along the hand direction, Leap's -z, which is Unity's +z.
         Assert.Equal(1.485f, mng.GetHandPalmCenter(still).z, 4);
         Vector3 angles = mng.GetHandAngles(still);
-        Assert.Equal(new[] { 0.0, 180, 53.13 }, new[] { System.Math.Round(angles.x, 2), System.Math.Round(angles.y, 2), System.Math.Round(angles.z, 2) });
+        Assert.Equal(new[] { 0.0, 180, 0 }, new[] { System.Math.Round(angles.x, 2), System.Math.Round(angles.y, 2), System.Math.Round(angles.z, 2) });
         Assert.Equal(LeapMotionVR_MNG.Orientation.TYPE_UP, mng.HandOrientation(still));
 
         var p = Vector3.zero;
@@ -116,6 +116,7 @@ public class LeapTests : SceneTest
         mng.ChangeLeapOrientation();
         Assert.False(mng._handController.isHeadMounted);
         Assert.True(mng._forceTableLeapVR);
+        Assert.Equal(mng._handScale, mng._handController.transform.localScale);
         Assert.Equal(0, Quaternion.Angle(Quaternion.identity, mng._handController.transform.rotation), 3);
     }
 }

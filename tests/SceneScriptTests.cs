@@ -55,9 +55,13 @@ public class SceneScriptTests : SceneTest
         var controller = cam.AddComponent<CameraController>();
         controller.minLimit = new Vector2(-30, 0);
         controller.maxLimit = new Vector2(30, 0);
+        // A camera pitched up keeps its pitch: 350 degrees counts as -10.
+        cam.transform.rotation = Quaternion.Euler(-10, 0, 0);
+        Engine.Step(Frame);
+        Assert.Equal(350, cam.transform.eulerAngles.x, 3);
         Input.SetAxis("Mouse Y", -5);
         Engine.Step(Frame);
-        Assert.Equal(12, cam.transform.eulerAngles.x, 3);
+        Assert.Equal(2, cam.transform.eulerAngles.x, 3);
         Run(1);
         Assert.Equal(30, cam.transform.eulerAngles.x, 3);
         cam.transform.parent = null;
