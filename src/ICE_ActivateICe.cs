@@ -144,8 +144,8 @@ public class ICE_ActivateICe : MonoBehaviour
 
         yield return new WaitForSeconds(2.0f);
 
-        // Each thaw step removes what one build-up step added on that camera.
-        for (int i = 0; i < 30; i++)
+        // Each of the 29 thaw steps removes what one build-up step added on that camera.
+        for (int i = 0; i < 29; i++)
         {
             yield return new WaitForSeconds(0.12f);
 

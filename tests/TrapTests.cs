@@ -100,7 +100,7 @@ public class TrapTests : SceneTest
         Assert.Equal(1, Coverage("ICEPuzzle", 1));
         Assert.Equal(0.348f, FrostOn("NormalCamera").coverage, 3);
         Run(6);
-        Assert.Equal(-0.012f, FrostOn("NormalCamera").coverage, 3);
+        Assert.Equal(0, FrostOn("NormalCamera").coverage, 3);
         Assert.False(FrostOn("NormalCamera").enabled);
         Assert.Equal("Stop", ice._Transmutator.GetComponent<Animator>().state);
         Assert.True(player.GetComponent<PlayerController>().bFrostSpell);
