@@ -22,7 +22,7 @@ public class Gem : MonoBehaviour
 	private float spawnAnimTime = 0;
 	private float startYAngle;
 	private bool bIdle = true;
-	private float shaderYPos;
+	private float shadowYPos;
 	private Quaternion shadowRot;
 
 	private GameObject spawnParticleInst, lockerInst;
@@ -32,7 +32,7 @@ public class Gem : MonoBehaviour
 	{
         if (shadow)
         {
-            shaderYPos = shadow.transform.position.y;
+            shadowYPos = shadow.transform.position.y;
             shadowRot = shadow.transform.rotation;
         }
         anim = GetComponent<Animator>();
@@ -61,7 +61,7 @@ public class Gem : MonoBehaviour
             // Restores the shadow's world rotation and height each frame so it ignores the gem's
             // sway and bob.
             shadow.transform.rotation = shadowRot;
-            shadow.transform.position = new Vector3(shadow.transform.position.x, shaderYPos, shadow.transform.position.z);
+            shadow.transform.position = new Vector3(shadow.transform.position.x, shadowYPos, shadow.transform.position.z);
         }
     }
 	public void ShowMergeParticle()
