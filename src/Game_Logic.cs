@@ -573,26 +573,26 @@ public class Game_Logic : MonoBehaviour
 			// The board counts as blocked only when every cell is full and no gem has an empty or
 			// equal, unlocked neighbour. The inner break exits only one row, and the flag already
 			// records the result.
-			bool bAllCellsFested = true;
+			bool bAllCellsBlocked = true;
 			for(int i=0; i< 4; i++)
 			{
 				for(int j=0; j<4; j++)
 				{
 					if(cells[i, j].obj == null)
 					{
-						bAllCellsFested = false;
+						bAllCellsBlocked = false;
 						break;
 					}
 					if(HasMoves(cells[i, j], i, j))
 					{
-						bAllCellsFested = false;
+						bAllCellsBlocked = false;
 						break;
 					}
 				}
 			}
-			if(bAllCellsFested)
+			if(bAllCellsBlocked)
 			{
-				Global.bGameOver = bAllCellsFested;
+				Global.bGameOver = bAllCellsBlocked;
 				portal.GetComponent<Animator>().Play("PortalClose_0" + lockCount.ToString());
 				// Waits for the close animation to finish. Lock count 3 gives 4.3 + 2 * 2 = 8.3 s,
 				// and 0 gives 2.3 s.
@@ -746,7 +746,7 @@ public class Game_Logic : MonoBehaviour
 						cellVictory = c2;
 					}
 
-					              if(highestMergedGem == null || highestMergedGem.bonus < c2.obj.GetComponent<Gem>().bonus)
+					if(highestMergedGem == null || highestMergedGem.bonus < c2.obj.GetComponent<Gem>().bonus)
 					{
 						highestMergedGem = c2.obj.GetComponent<Gem>();
 					}
