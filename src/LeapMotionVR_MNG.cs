@@ -366,8 +366,6 @@ public class LeapMotionVR_MNG : MonoBehaviour
         // Frontmost means the smallest palm z.
         _firstHand = frontmostHand();
 
-        bool _isConnected = _handController.IsConnected();
-
         // Loop through the avaliable hands
         foreach (Hand hand in _currentFrame.Hands)
         {
@@ -503,10 +501,8 @@ public class LeapMotionVR_MNG : MonoBehaviour
         _detectedSwipe = SwipeGestures.TYPE_NONE;
 
         _currentFrame = _leapController.Frame();
-        var _tmpFirstHand = frontmostHand();
 
-        // Gestures are checked against _firstHand from Update; the _tmpFirstHand from the fresh
-        // frame is not used.
+        // Gestures are checked against _firstHand from Update.
         if (_firstHand.IsValid)
         {
             if ((_trackClose == true) && (_firstHand.SphereRadius < _openHandRadius))
