@@ -88,7 +88,7 @@ public class GenieAttack : MonoBehaviour {
 
     void ShootDamage(GameObject dmgPF, GameObject overrideTarget = null)
     {
-        var hit = Instantiate(dmgPF, firePoint.position, dmgPF.transform.rotation) as GameObject;
+        var projectile = Instantiate(dmgPF, firePoint.position, dmgPF.transform.rotation) as GameObject;
 
         // Calculate the random value for final destination
         float rndX = Random.Range(0.0f, RandomRange.x * 200.0f) / 100.0f - RandomRange.x;
@@ -106,7 +106,7 @@ public class GenieAttack : MonoBehaviour {
         }
 
 
-        var eSteering = hit.GetComponent<EffectSettings>();
+        var eSteering = projectile.GetComponent<EffectSettings>();
         
 
         eSteering.StartFire(_rndtarget);
