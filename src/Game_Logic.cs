@@ -477,9 +477,9 @@ public class Game_Logic : MonoBehaviour
 		}
 		
 		// The int overload excludes 15, so the rarer gem appears on 1 roll in 15.
-		int num = (Random.Range(0, 15) == 7) ? (int)gemLevel.y : (int)gemLevel.x;
+		int gemIndex = (Random.Range(0, 15) == 7) ? (int)gemLevel.y : (int)gemLevel.x;
 		
-		cells[i, j].obj = Instantiate(gemStones[num],
+		cells[i, j].obj = Instantiate(gemStones[gemIndex],
 			cells[i, j].pos , 
 			gemStones[0].transform.rotation) as GameObject;
         cells[i, j].obj.GetComponent<Gem>().Spawn();
