@@ -106,16 +106,16 @@ public class GenieAttack : MonoBehaviour {
         }
 
 
-        var eSteering = projectile.GetComponent<EffectSettings>();
+        var eSettings = projectile.GetComponent<EffectSettings>();
         
 
-        eSteering.StartFire(_rndtarget);
+        eSettings.StartFire(_rndtarget);
         
 
         // Handlers are attached after StartFire, so an event raised inside StartFire would not
         // reach them.
-        eSteering.CollisionEnter += _OnCollisionEnter;
-        eSteering.EffectDeactivated += _OnEffectDeactivatedHandler;
+        eSettings.CollisionEnter += _OnCollisionEnter;
+        eSettings.EffectDeactivated += _OnEffectDeactivatedHandler;
     }
 
     IEnumerator SpawnMeteors()
