@@ -87,7 +87,7 @@ public class ICE_ActivateICe : MonoBehaviour
         MeltIce.audio.clip = _frostSound;
         MeltIce.audio.Play();
 
-        float cc = _IceStart.renderer.sharedMaterials[0].GetFloat("_Coverage");
+        float coverage = _IceStart.renderer.sharedMaterials[0].GetFloat("_Coverage");
         float inc = 1.0f / 100.0f;
 
         
@@ -112,8 +112,8 @@ public class ICE_ActivateICe : MonoBehaviour
         // rises by about 0.31 + 29 × 0.02 ≈ 0.89 over 7.2 s.
         for (int i = 0; i < 60; i++)
         {
-            cc = _IceStart.renderer.sharedMaterials[0].GetFloat("_Coverage");
-            _IceStart.renderer.sharedMaterials[0].SetFloat("_Coverage", cc + inc);
+            coverage = _IceStart.renderer.sharedMaterials[0].GetFloat("_Coverage");
+            _IceStart.renderer.sharedMaterials[0].SetFloat("_Coverage", coverage + inc);
             yield return new WaitForSeconds(0.12f);
 
             if (i == 30)
